@@ -7,14 +7,15 @@ using UnityEngine;
 using Xunit;
 
 // The stand-in is static, so every test sits in this one class and builds a fresh scene.
-public class ImageToolTests
+public class ImageToolTests : IDisposable
 {
     string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
 
     ImageTool Scene(params string[] lines)
     {
         var assets = Path.Combine(AppContext.BaseDirectory, "../../../../Assets");
-        foreach (var file in Directory.GetFiles(assets, "*", SearchOption.AllDirectories))
+        // Captures that a run of the program left in Assets/ScreenShot stay out.
+        foreach (var file in Directory.GetFiles(assets, "*", SearchOption.AllDirectories).Where(f => !f.Contains("ScreenShot") || f.EndsWith(".gitkeep")))
         {
             var to = Path.Combine(dir, Path.GetRelativePath(assets, file));
             Directory.CreateDirectory(Path.GetDirectoryName(to));
@@ -24,6 +25,8 @@ public class ImageToolTests
         Frames(tool, lines);
         return tool;
     }
+
+    public void Dispose() => Directory.Delete(dir, true);
 
     static void Frames(ImageTool tool, params string[] lines)
     {
