@@ -101,28 +101,32 @@ public class ImageTool : MonoBehaviour
         // ReadPixels must run after rendering finishes, otherwise the hidden objects may still
         // appear or the buffer may be incomplete.
         yield return new WaitForEndOfFrame();
-
+        try
+        {
                 int renderWidth = m_ImgWidth;
                 int renderHeight = m_ImgHeight;
 
                 // 创建一个新的2D纹理，格式设为ARGB32  
                 Texture2D t2d = new Texture2D(renderWidth, renderHeight,TextureFormat.ARGB32,false);
 
-                // The capture rectangle is centred on the screen and sized to the loaded image in
-                // pixels, so it only matches the picture when one world unit shows 100 screen
-                // pixels and the camera is centred; e.g. a 1920x1080 screen and 800x600 image
+                // The capture rectangle is centred on the picture as the camera shows it and sized to
+                // the loaded image in pixels, so it only matches the picture when one world unit shows
+                // 100 screen pixels; e.g. a 1920x1080 screen, a camera at (0, 0) and 800x600 image
                 // reads from (560, 240).
-                t2d.ReadPixels(new Rect(Screen.width / 2 - m_ImgWidth / 2, Screen.height / 2 - m_ImgHeight / 2, renderWidth, renderHeight), 0, 0);//使读取纹理像素的矩形框成为可变参数即可。  
+                t2d.ReadPixels(new Rect(Screen.width / 2 - m_ImgWidth / 2 - m_MainCamera.transform.position.x * 100, Screen.height / 2 - m_ImgHeight / 2 - m_MainCamera.transform.position.y * 100, renderWidth, renderHeight), 0, 0);//使读取纹理像素的矩形框成为可变参数即可。  
 
                 t2d.Apply(); byte[] bytes = t2d.EncodeToPNG(); System.IO.File.WriteAllBytes(Application.dataPath + "/ScreenShot/" + System.DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss") + ".png", bytes);
-
-
-        // Objects hidden by either capture entry point are re-enabled here, after the file is
-        // written.
-        m_Model.SetActive(true);
-        foreach (var item in m_UI)
+                Destroy(t2d);
+        }
+        finally
         {
-            item.SetActive(true);
+            // Objects hidden by either capture entry point are re-enabled here, after the file is
+            // written or its write fails.
+            m_Model.SetActive(true);
+            foreach (var item in m_UI)
+            {
+                item.SetActive(true);
+            }
         }
     }
 
@@ -138,7 +142,7 @@ public class ImageTool : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        if (Input.GetKey(KeyCode.LeftControl) || Input.GetKey(KeyCode.LeftControl))
+        if (Input.GetKey(KeyCode.LeftControl) || Input.GetKey(KeyCode.RightControl))
         {
             m_b_CameraMove = true;
         }

@@ -32,7 +32,7 @@ public struct Rect(float x, float y, float width, float height)
     public float x = x, y = y, width = width, height = height;
 }
 
-public enum KeyCode { LeftControl, Delete }
+public enum KeyCode { LeftControl, RightControl, Delete }
 public enum TextureFormat { ARGB32 }
 
 public static class Screen { public const int width = 1280, height = 720; }
@@ -295,9 +295,11 @@ public static class Player
         foreach (var routine in waiting) Resume(routine);
     }
 
+    // As in the player, a coroutine that throws is logged and the frame goes on.
     internal static void Resume(IEnumerator routine)
     {
-        if (routine.MoveNext()) endOfFrame.Add(routine);
+        try { if (routine.MoveNext()) endOfFrame.Add(routine); }
+        catch (Exception e) { Debug.Log(e.Message); }
     }
 
     internal static void Call(object target, string method) =>

@@ -119,13 +119,15 @@ public class ImageToolTests : IDisposable
     [InlineData("SprmCptureOnChar", new byte[] { 200, 200, 200, 255 })]
     public void CaptureWritesThePictureSizedPng(string button, byte[] beside)
     {
-        var tool = Placing(button);
+        var tool = Placing("640 360 LeftControl", "650 365 LeftControl", button);
         var png = ImageResult.FromMemory(File.ReadAllBytes(Directory.GetFiles(dir + "/ScreenShot", "*.png").Single()));
         Assert.Equal((400, 300), (png.Width, png.Height));
         var centre = png.Data.Skip((150 * 400 + 200) * 4).Take(4).ToArray();
         Assert.Equal(255, centre[3]);
         Assert.NotEqual(centre[0], centre[2]);
         Assert.Equal(beside, png.Data.Take(4));
+        Directory.Delete(dir + "/ScreenShot", true);
+        Frames(tool, button);
         Assert.True(tool.m_Model.activeSelf && tool.m_UI.All(b => b.activeSelf));
     }
 }
