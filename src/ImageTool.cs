@@ -35,8 +35,8 @@ public class ImageTool : MonoBehaviour
             texture = new Texture2D(0, 0);
             texture.LoadImage(fileData);
             // Pivot at the centre with 100 pixels per unit, which the capture rectangle relies on.
-            Sprite sprite2 = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f), 100f);
-            m_Model.GetComponent<SpriteRenderer>().sprite = sprite2;
+            Sprite sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f), 100f);
+            m_Model.GetComponent<SpriteRenderer>().sprite = sprite;
             m_ImgWidth = texture.width;
             m_ImgHeight = texture.height;
             return;
@@ -46,8 +46,8 @@ public class ImageTool : MonoBehaviour
             byte[] fileData = File.ReadAllBytes(Application.dataPath + "/Img.png");
             texture = new Texture2D(0, 0);
             texture.LoadImage(fileData);
-            Sprite sprite2 = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f), 100f);
-            m_Model.GetComponent<SpriteRenderer>().sprite = sprite2;
+            Sprite sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f), 100f);
+            m_Model.GetComponent<SpriteRenderer>().sprite = sprite;
             m_ImgWidth = texture.width;
             m_ImgHeight = texture.height;
         }
@@ -64,8 +64,8 @@ public class ImageTool : MonoBehaviour
             byte[] fileData = File.ReadAllBytes(Application.dataPath + "/Img.png");
             texture = new Texture2D(0, 0);
             texture.LoadImage(fileData);
-            Sprite sprite2 = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f), 100f);
-            m_Model.GetComponent<SpriteRenderer>().sprite = sprite2;
+            Sprite sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f), 100f);
+            m_Model.GetComponent<SpriteRenderer>().sprite = sprite;
             m_ImgWidth = texture.width;
             m_ImgHeight = texture.height;
         }
