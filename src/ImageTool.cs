@@ -254,13 +254,13 @@ public class ImageTool : MonoBehaviour
             {
                 return;
             }
-            float RotValue = Input.GetAxis("Mouse Y");
-            Debug.Log(RotValue);
+            float ScaValue = Input.GetAxis("Mouse Y");
+            Debug.Log(ScaValue);
             Vector3 ls = m_RH2dTransform.transform.localScale;
             // Vertical movement grows or shrinks uniformly; nothing stops the scale from reaching
             // zero or going negative.
-            ls.x += RotValue;
-            ls.y += RotValue;
+            ls.x += ScaValue;
+            ls.y += ScaValue;
             m_RH2dTransform.transform.localScale = ls;
           
 
