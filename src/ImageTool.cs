@@ -103,17 +103,14 @@ public class ImageTool : MonoBehaviour
         yield return new WaitForEndOfFrame();
         try
         {
-                int renderWidth = m_ImgWidth;
-                int renderHeight = m_ImgHeight;
-
                 // 创建一个新的2D纹理，格式设为ARGB32  
-                Texture2D t2d = new Texture2D(renderWidth, renderHeight,TextureFormat.ARGB32,false);
+                Texture2D t2d = new Texture2D(m_ImgWidth, m_ImgHeight,TextureFormat.ARGB32,false);
 
                 // The capture rectangle is centred on the picture as the camera shows it and sized to
                 // the loaded image in pixels, so it only matches the picture when one world unit shows
                 // 100 screen pixels; e.g. a 1920x1080 screen, a camera at (0, 0) and 800x600 image
                 // reads from (560, 240).
-                t2d.ReadPixels(new Rect(Screen.width / 2 - m_ImgWidth / 2 - m_MainCamera.transform.position.x * 100, Screen.height / 2 - m_ImgHeight / 2 - m_MainCamera.transform.position.y * 100, renderWidth, renderHeight), 0, 0);//使读取纹理像素的矩形框成为可变参数即可。  
+                t2d.ReadPixels(new Rect(Screen.width / 2 - m_ImgWidth / 2 - m_MainCamera.transform.position.x * 100, Screen.height / 2 - m_ImgHeight / 2 - m_MainCamera.transform.position.y * 100, m_ImgWidth, m_ImgHeight), 0, 0);//使读取纹理像素的矩形框成为可变参数即可。  
 
                 t2d.Apply(); byte[] bytes = t2d.EncodeToPNG(); System.IO.File.WriteAllBytes(Application.dataPath + "/ScreenShot/" + System.DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss") + ".png", bytes);
                 Destroy(t2d);
@@ -160,8 +157,7 @@ public class ImageTool : MonoBehaviour
             // existing sticker drags it instead.
             if (!Physics2D.OverlapPoint(Camera.main.ScreenToWorldPoint(Input.mousePosition)))
             {
-                Vector3 screenPos = Input.mousePosition;
-                GameObject obj = (GameObject)Instantiate(m_SprmObj, Camera.main.ScreenToWorldPoint(screenPos), Quaternion.identity);
+                GameObject obj = (GameObject)Instantiate(m_SprmObj, Camera.main.ScreenToWorldPoint(Input.mousePosition), Quaternion.identity);
                 Vector3 p = obj.transform.position;
                 // ScreenToWorldPoint returns the camera's z, so the sticker is moved back onto the
                 // z=0 plane to stay in view.
